@@ -34,7 +34,7 @@ namespace activation
 
         }
 
-        public static bool CreateProcessAsActiveUserImpersonated(ref string strAutoConfigProxy, ref string strLANProxyServer)
+        public static bool GetIEConfigProxyServerAsActiveUser(ref string strAutoConfigProxy, ref string strLANProxyServer)
         {
             bool bResult = false;
             IntPtr UserToken = IntPtr.Zero;

@@ -12,7 +12,7 @@ namespace activation
     class snActivation
     {
         
-        NETWORKLIST.NetworkListManagerClass  __networklistmanager = new NetworkListManagerClass();
+        NetworkListManagerClass networkListManager = new NetworkListManagerClass();
         private string strActivationKeyName = "Software\\Sony Corporation\\UserInfoUnit";
         private string strActivationValueName = "GotValidID";
         private const int iRetryTimes = 4;//amount of reties times when sends failed.
@@ -49,7 +49,7 @@ namespace activation
             return "";
         }
 
-        public bool SendSerialNumber2Server(string serrialnumber)
+        public bool SendSerialNumber2Server(string serialNumber)
         {
             bool bRegisteredSN = false;
             Activation registerService = new Activation();
@@ -59,7 +59,7 @@ namespace activation
             string strNULLProxy = "";
             int ndx = 0;
 
-            UserInfo.CreateProcessAsActiveUserImpersonated(ref strNULLProxy, ref strWebAppProxyAddress);
+            UserInfo.GetIEConfigProxyServerAsActiveUser(ref strNULLProxy, ref strWebAppProxyAddress);
             if (!string.IsNullOrEmpty(strWebAppProxyAddress))
             {
                 aryProxy[ndx++] = strWebAppProxyAddress;
@@ -82,7 +82,7 @@ namespace activation
                    break;
                }
 
-               if(SendSerialNumberwithSpecificProxy2Server(registerService, aryProxy[ndx], serrialnumber))
+               if(SendSerialNumberwithSpecificProxy2Server(registerService, aryProxy[ndx], serialNumber))
                {
                    bRegisteredSN = true;
                    break;
@@ -91,7 +91,7 @@ namespace activation
             
             if (!bRegisteredSN)
             {
-                if(SendSerialNumberwithSpecificProxy2Server(registerService, "", serrialnumber))
+                if(SendSerialNumberwithSpecificProxy2Server(registerService, "", serialNumber))
                 {
                     bRegisteredSN = true;
                 }
@@ -127,7 +127,7 @@ namespace activation
 
         public bool IsInternetConnected()
         {
-            return ((__networklistmanager.IsConnectedToInternet) | (__networklistmanager.IsConnected));
+            return networkListManager.IsConnectedToInternet | networkListManager.IsConnected;
         }
 
         public bool DoActivate()
