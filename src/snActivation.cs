@@ -75,7 +75,7 @@ namespace activation
                 aryProxy[ndx++] = strNULLProxy;
             }
 
-            for (ndx = 0; ndx < 3; ndx++)
+            for (ndx = 0; ndx < aryProxy.Length; ndx++)
             {
                if(string.IsNullOrEmpty(aryProxy[ndx]))
                {
@@ -171,7 +171,7 @@ namespace activation
             try
             {
                 rKey = Registry.LocalMachine.OpenSubKey(strActivationKeyName, true);
-                if ((null != rKey) && (("1") == rKey.GetValue(strActivationValueName).ToString()))
+                if ((null != rKey) && ("1" == rKey.GetValue(strActivationValueName).ToString()))
                 {
                     activated = true;
                 }
@@ -186,7 +186,7 @@ namespace activation
 
         public void SetActivateStatus()
         {
-            string strValue = string.Format("{0}", 1);
+            string strValue = "1";
 
             RegistryKey rKey = null;
             try
